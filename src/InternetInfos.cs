@@ -29,6 +29,7 @@ namespace LicenseManager
 				try
 				{
 					StreamReader streamReader = new StreamReader(this.path, Encoding.UTF8);
+					this.Line = null;
 					while (streamReader.Peek() >= 0)
 					{
 						string text = streamReader.ReadLine();

@@ -21,9 +21,10 @@ namespace LicenseManager
 
         #region API URL, API Name
         /// <summary>
-        /// Every API path is appended to this base URL, so it must keep its trailing slash.
+        /// Every API path is appended to this base URL, so it must keep its trailing slash. The
+        /// environment variable LICENSE_CENTER_URL, read once, points it at another center.
         /// </summary>
-        private const string BaseURL = "https://activation-host.example/";
+        private static readonly string BaseURL = (Environment.GetEnvironmentVariable("LICENSE_CENTER_URL") ?? "https://activation-host.example/").TrimEnd('/') + "/";
 
         /// <summary>
         /// Gets or sets the client GUID for the syrario license management.

@@ -5,6 +5,11 @@ namespace LicenseManager
 
     #region Common
 
+    internal enum ErrorCode
+    {
+        Unknown,
+    }
+
     [DataContract]
     internal class ErrorResult
     {

@@ -154,7 +154,7 @@ namespace LicenseManager
       {
         try
         {
-          LDKServiceResult licenseResult = LDKService.Licensing(userMode, c2v);
+          LicensingResult licenseResult = LDKService.Licensing(userMode, c2v);
           return licenseResult.V2C;
         }
         catch (LDKServiceException ex)

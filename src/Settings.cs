@@ -652,6 +652,22 @@ namespace LicenseManager
       catch (Exception) { }
     }
 
+    public void Save()
+    {
+      Directory.CreateDirectory(Path.GetDirectoryName(path));
+      XmlDocument doc = new XmlDocument();
+      XmlElement root = doc.CreateElement("Settings");
+      doc.AppendChild(root);
+      foreach (KeyValuePair<string, string> pair in dictionary)
+      {
+        XmlElement el = doc.CreateElement("Value");
+        el.SetAttribute("Key", pair.Key);
+        el.InnerText = pair.Value;
+        root.AppendChild(el);
+      }
+      doc.Save(path);
+    }
+
     public unsafe void GetRebroExePath(bool dkOptimization, ref string exePath, int* fid)
     {
       if (dkOptimization)
