@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Aladdin.HASP;
 using Xunit;
@@ -17,6 +18,21 @@ namespace LicenseManager.Tests
     public void NetCheckExitsWithTheRefusalStatus()
     {
       Assert.Equal((int)HaspStatus.FeatureNotFound, Program.Main(new[] { "/netcheck", "19" }));
+    }
+
+    [Fact]
+    public void InstallSendsTheSavedGuidAndExitsWithOneOnARefusal()
+    {
+      Center center = TestEnvironment.Center;
+      center.Requests.Clear();
+      center.Answers["/v2/Manager/Licensing"] = Tuple.Create(403, "{\"ErrorCode\":\"403\",\"ErrorSubCode\":3,\"Message\":\"No licence\"}");
+      TestEnvironment.Click("OK");
+
+      Assert.Equal(1, Program.Main(new[] { "/install" }));
+      string infos = Directory.GetFiles(TestEnvironment.DataFolder, "InternetInfos.txt", SearchOption.AllDirectories).Single();
+      string guid = File.ReadAllLines(infos).Single(line => line.StartsWith("<GUID>")).Substring("<GUID>".Length);
+      Assert.Equal(3, center.Requests.Count);
+      Assert.All(center.Requests, request => Assert.Contains("GUID=" + guid, request));
     }
 
     [Fact]
