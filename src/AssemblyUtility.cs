@@ -31,11 +31,12 @@ namespace LicenseManager
 			{
 				return assemblyHash;
 			}
-			MD5 md = MD5.Create();
-			FileStream fileStream = File.OpenRead(AssemblyUtility.GetAssemblyPath());
-			byte[] array = md.ComputeHash(fileStream);
-			fileStream.Close();
-			fileStream?.Dispose();
+			byte[] array;
+			using (MD5 md = MD5.Create())
+			using (FileStream fileStream = File.OpenRead(AssemblyUtility.GetAssemblyPath()))
+			{
+				array = md.ComputeHash(fileStream);
+			}
 			StringBuilder stringBuilder = new StringBuilder();
 			for (int i = 0; i < array.Length; i++)
 			{

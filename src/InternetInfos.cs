@@ -26,9 +26,10 @@ namespace LicenseManager
 			bool flag = true;
 			if (File.Exists(this.path))
 			{
+				StreamReader streamReader = null;
 				try
 				{
-					StreamReader streamReader = new StreamReader(this.path, Encoding.UTF8);
+					streamReader = new StreamReader(this.path, Encoding.UTF8);
 					this.Line = null;
 					while (streamReader.Peek() >= 0)
 					{
@@ -85,6 +86,7 @@ namespace LicenseManager
 				catch (Exception ex)
 				{
 					string message = ex.Message;
+					streamReader?.Dispose();
 				}
 				if (!flag)
 				{
@@ -128,8 +130,9 @@ namespace LicenseManager
 
 		/// <summary>
 		/// ProxyType selects the proxy: "0" uses the system proxy, "1" uses an explicit address
-		/// with an optional port and credentials, and "2" uses ProxyScript with local addresses
-		/// bypassed. Any other value, or IsProxy being false, returns null.
+		/// with an optional port and credentials, and "2" uses the proxy that the automatic
+		/// configuration script at ProxyScript chooses. Any other value, or IsProxy being false,
+		/// returns null.
 		/// </summary>
 		public IWebProxy GetProxy()
 		{
@@ -160,7 +163,7 @@ namespace LicenseManager
 				}
 				else if (this.ProxyType == "2")
 				{
-					result = new WebProxy(this.ProxyScript, true);
+					result = new ScriptWebProxy(this.ProxyScript);
 				}
 			}
 			return result;

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace LicenseManager
@@ -32,5 +33,33 @@ namespace LicenseManager
 
     [DllImport("wininet.dll")]
     public static unsafe extern int InternetGetConnectedState(uint* lpdwFlags, uint dwReserved);
+
+    [DllImport("winhttp.dll", CharSet = CharSet.Unicode)]
+    public static extern IntPtr WinHttpOpen(string pszAgentW, uint dwAccessType, string pszProxyW, string pszProxyBypassW, uint dwFlags);
+
+    [DllImport("winhttp.dll", CharSet = CharSet.Unicode)]
+    public static extern bool WinHttpGetProxyForUrl(IntPtr hSession, string lpcwszUrl, ref WINHTTP_AUTOPROXY_OPTIONS pAutoProxyOptions, out WINHTTP_PROXY_INFO pProxyInfo);
+
+    [DllImport("winhttp.dll")]
+    public static extern bool WinHttpCloseHandle(IntPtr hInternet);
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct WINHTTP_AUTOPROXY_OPTIONS
+    {
+      public uint dwFlags;
+      public uint dwAutoDetectFlags;
+      public string lpszAutoConfigUrl;
+      public IntPtr lpvReserved;
+      public uint dwReserved;
+      public bool fAutoLogonIfChallenged;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct WINHTTP_PROXY_INFO
+    {
+      public uint dwAccessType;
+      public IntPtr lpszProxy;
+      public IntPtr lpszProxyBypass;
+    }
   }
 }

@@ -95,17 +95,18 @@ namespace LicenseManager.Tests
       Assert.Null(infos.GetProxy());
 
       infos.ProxyType = "2";
-      infos.ProxyScript = "http://proxy.test/proxy.pac";
-      proxy = (WebProxy)infos.GetProxy();
-      Assert.Equal(new Uri("http://proxy.test/proxy.pac"), proxy.Address);
-      Assert.True(proxy.BypassProxyOnLocal);
+      infos.ProxyScript = TestEnvironment.Center.Url + "proxy.pac";
+      TestEnvironment.Center.Answers["/proxy.pac"] = Tuple.Create(200, "function FindProxyForURL(url, host) { return host == 'a.test' ? 'PROXY proxy.test:3128; DIRECT' : 'DIRECT'; }");
+      IWebProxy script = infos.GetProxy();
+      Assert.Equal(new Uri("http://proxy.test:3128/"), script.GetProxy(new Uri("http://a.test/")));
+      Assert.True(script.IsBypassed(new Uri("http://b.test/")));
 
       infos.ProxyType = "3";
       Assert.Null(infos.GetProxy());
     }
 
     [Fact]
-    public void AMissingFileIsCreatedWithANewGuid()
+    public void AMissingOrUnreadableFileIsWrittenAgain()
     {
       var infos = new InternetInfos(path);
 
@@ -113,6 +114,13 @@ namespace LicenseManager.Tests
       Assert.Contains("<GUID>" + infos.GUID, File.ReadAllText(path));
       File.Delete(path);
       Assert.NotEqual(infos.GUID, new InternetInfos(path).GUID);
+
+      File.WriteAllText(path, "<ProxyAddress>proxy.test\n<ProxyUserPswd>not base64\n");
+      infos = new InternetInfos(path);
+      string text = File.ReadAllText(path);
+      Assert.Contains("<ProxyAddress>proxy.test", text);
+      Assert.DoesNotContain("not base64", text);
+      Assert.Contains("<GUID>" + infos.GUID, text);
     }
   }
 }
