@@ -31,7 +31,7 @@ namespace LicenseManager
 			options.lpszAutoConfigUrl = this.script;
 			options.fAutoLogonIfChallenged = true;
 			NativeMethods.WINHTTP_PROXY_INFO info;
-			if (session != IntPtr.Zero && NativeMethods.WinHttpGetProxyForUrl(session, destination.AbsoluteUri, ref options, out info))
+			if (NativeMethods.WinHttpGetProxyForUrl(session, destination.AbsoluteUri, ref options, out info))
 			{
 				// The list holds "host:port" entries, for example "proxy:8080;proxy2:8080".
 				string proxy = Marshal.PtrToStringUni(info.lpszProxy);

@@ -2,11 +2,11 @@
    WinHttpCloseHandle and WinHttpGetProxyForUrl with the URL of an automatic configuration script.
    Debian's libproxy downloads the script and runs its FindProxyForURL; it is handed the script as
    the "pac+" setting in http_proxy and https_proxy, which are put back afterwards. Strings are
-   UTF-16 as on Windows (URLs are ASCII; other characters become '?'). The proxy list, "host:port"
-   entries joined by ';', is allocated with malloc, which Marshal.FreeHGlobal frees under Mono. */
+   UTF-16 as on Windows (URLs are ASCII; other characters become '?'). The proxy it answers, the
+   first that the script names, is allocated with malloc, which Marshal.FreeHGlobal frees under
+   Mono. */
 #include <proxy.h>
 #include <stdint.h>
-#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -72,7 +72,7 @@ static void restore(const char *name, char *value)
 }
 
 /* One libproxy factory serves the process and is never freed: freeing it unloads the script
-   engine while that engine's threads still run. A session is only a handle. */
+   engine while that engine's threads still run. Every session is that factory. */
 static pxProxyFactory *factory;
 
 void *WinHttpOpen(const uint16_t *agent, uint32_t accessType, const uint16_t *proxy, const uint16_t *bypass, uint32_t flags)
@@ -81,26 +81,20 @@ void *WinHttpOpen(const uint16_t *agent, uint32_t accessType, const uint16_t *pr
   {
     factory = px_proxy_factory_new();
   }
-  return malloc(1);
+  return factory;
 }
 
 int WinHttpCloseHandle(void *handle)
 {
-  if (handle == NULL)
-  {
-    return 0;
-  }
-  free(handle);
-  return 1;
+  return handle != NULL;
 }
 
 int WinHttpGetProxyForUrl(void *session, const uint16_t *url, WINHTTP_AUTOPROXY_OPTIONS *options, WINHTTP_PROXY_INFO *info)
 {
-  char *script, *target, *http, *https, *list, **proxies;
-  size_t i, length = 0;
+  char *script, *target, *http, *https, **proxies, *found = NULL;
+  size_t i;
 
-  if (session == NULL || url == NULL || !(options->dwFlags & WINHTTP_AUTOPROXY_CONFIG_URL)
-      || options->lpszAutoConfigUrl == NULL || options->lpszAutoConfigUrl[0] == 0)
+  if (session == NULL || !(options->dwFlags & WINHTTP_AUTOPROXY_CONFIG_URL) || options->lpszAutoConfigUrl == NULL)
   {
     return 0;
   }
@@ -110,35 +104,32 @@ int WinHttpGetProxyForUrl(void *session, const uint16_t *url, WINHTTP_AUTOPROXY_
   https = saved("https_proxy");
   setenv("http_proxy", script, 1);
   setenv("https_proxy", script, 1);
-  proxies = px_proxy_factory_get_proxies(factory, target);
+  proxies = px_proxy_factory_get_proxies(session, target);
   restore("http_proxy", http);
   restore("https_proxy", https);
   free(script);
   free(target);
 
-  /* The proxies before the first direct connection, as "host:port;host:port". */
-  list = calloc(1, 1);
+  /* The first HTTP proxy before any direct connection, as "host:port". */
   for (i = 0; proxies != NULL && proxies[i] != NULL && strcmp(proxies[i], "direct://") != 0; i++)
   {
     if (strncmp(proxies[i], "http://", 7) == 0)
     {
-      list = realloc(list, length + strlen(proxies[i]));
-      length += sprintf(list + length, "%s%s", length > 0 ? ";" : "", proxies[i] + 7);
+      found = proxies[i] + 7;
+      break;
+    }
+  }
+  info->dwAccessType = found != NULL ? WINHTTP_ACCESS_TYPE_NAMED_PROXY : WINHTTP_ACCESS_TYPE_NO_PROXY;
+  info->lpszProxy = NULL;
+  info->lpszProxyBypass = NULL;
+  if (found != NULL)
+  {
+    info->lpszProxy = malloc((strlen(found) + 1) * sizeof(uint16_t));
+    for (i = 0; i <= strlen(found); i++)
+    {
+      info->lpszProxy[i] = (unsigned char)found[i];
     }
   }
   px_proxy_factory_free_proxies(proxies);
-
-  info->dwAccessType = length > 0 ? WINHTTP_ACCESS_TYPE_NAMED_PROXY : WINHTTP_ACCESS_TYPE_NO_PROXY;
-  info->lpszProxy = NULL;
-  info->lpszProxyBypass = NULL;
-  if (length > 0)
-  {
-    info->lpszProxy = malloc((length + 1) * sizeof(uint16_t));
-    for (i = 0; i <= length; i++)
-    {
-      info->lpszProxy[i] = (unsigned char)list[i];
-    }
-  }
-  free(list);
   return 1;
 }
