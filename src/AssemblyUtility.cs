@@ -31,17 +31,16 @@ namespace LicenseManager
 			{
 				return assemblyHash;
 			}
-			byte[] array;
-			using (MD5 md = MD5.Create())
+			byte[] hash;
+			using (MD5 md5 = MD5.Create())
 			using (FileStream fileStream = File.OpenRead(AssemblyUtility.GetAssemblyPath()))
 			{
-				array = md.ComputeHash(fileStream);
+				hash = md5.ComputeHash(fileStream);
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < hash.Length; i++)
 			{
-				byte b = array[i];
-				stringBuilder.AppendFormat(b.ToString("x2"));
+				stringBuilder.Append(hash[i].ToString("x2"));
 			}
 			assemblyHash = stringBuilder.ToString();
 			return assemblyHash;

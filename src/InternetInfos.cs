@@ -23,7 +23,7 @@ namespace LicenseManager
 			// The file is rewritten when it is missing, when it cannot be read, or when it has no
 			// GUID. Saving creates a GUID, so after construction the object has one unless Save
 			// fails.
-			bool flag = true;
+			bool rewrite = true;
 			if (File.Exists(this.path))
 			{
 				StreamReader streamReader = null;
@@ -33,62 +33,60 @@ namespace LicenseManager
 					this.Line = null;
 					while (streamReader.Peek() >= 0)
 					{
-						string text = streamReader.ReadLine();
-						if (!string.IsNullOrEmpty(text))
+						string line = streamReader.ReadLine();
+						if (!string.IsNullOrEmpty(line))
 						{
-							if (text.StartsWith("<IsProxy>"))
+							if (line.StartsWith("<IsProxy>"))
 							{
-								this.IsProxy = this.GetVal(text, "<IsProxy>") == "true";
+								this.IsProxy = this.GetVal(line, "<IsProxy>") == "true";
 							}
-							else if (text.StartsWith("<ProxyType>"))
+							else if (line.StartsWith("<ProxyType>"))
 							{
-								this.ProxyType = this.GetVal(text, "<ProxyType>");
+								this.ProxyType = this.GetVal(line, "<ProxyType>");
 							}
-							else if (text.StartsWith("<ProxyAddress>"))
+							else if (line.StartsWith("<ProxyAddress>"))
 							{
-								this.ProxyAddress = this.GetVal(text, "<ProxyAddress>");
+								this.ProxyAddress = this.GetVal(line, "<ProxyAddress>");
 							}
-							else if (text.StartsWith("<ProxyPort>"))
+							else if (line.StartsWith("<ProxyPort>"))
 							{
-								this.ProxyPort = this.GetVal(text, "<ProxyPort>");
+								this.ProxyPort = this.GetVal(line, "<ProxyPort>");
 							}
-							else if (text.StartsWith("<ProxyUserName>"))
+							else if (line.StartsWith("<ProxyUserName>"))
 							{
-								this.ProxyUserName = this.GetVal(text, "<ProxyUserName>");
+								this.ProxyUserName = this.GetVal(line, "<ProxyUserName>");
 							}
-							else if (text.StartsWith("<ProxyUserPswd>"))
+							else if (line.StartsWith("<ProxyUserPswd>"))
 							{
 								// The password is stored as Base64 AES ciphertext. A corrupt value
 								// throws here, which ends the read and triggers a rewrite.
-								this.ProxyUserPswd = this.CodeLock(this.GetVal(text, "<ProxyUserPswd>"), false);
+								this.ProxyUserPswd = this.CodeLock(this.GetVal(line, "<ProxyUserPswd>"), false);
 							}
-							else if (text.StartsWith("<ProxyScript>"))
+							else if (line.StartsWith("<ProxyScript>"))
 							{
-								this.ProxyScript = this.GetVal(text, "<ProxyScript>");
+								this.ProxyScript = this.GetVal(line, "<ProxyScript>");
 							}
-							else if (text.StartsWith("<GUID>"))
+							else if (line.StartsWith("<GUID>"))
 							{
-								this.GUID = this.GetVal(text, "<GUID>");
+								this.GUID = this.GetVal(line, "<GUID>");
 							}
 							else
 							{
-								this.Line += text + "\n";
+								this.Line += line + "\n";
 							}
 						}
 					}
 					streamReader.Close();
-					streamReader?.Dispose();
 					streamReader = null;
-					// If the read throws, flag keeps its value of true, so the file is saved again
-					// from whatever fields were already read.
-					flag = string.IsNullOrEmpty(this.GUID);
+					// If the read throws, rewrite keeps its value of true, so the file is saved
+					// again from whatever fields were already read.
+					rewrite = string.IsNullOrEmpty(this.GUID);
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					string message = ex.Message;
 					streamReader?.Dispose();
 				}
-				if (!flag)
+				if (!rewrite)
 				{
 					return;
 				}
@@ -102,12 +100,10 @@ namespace LicenseManager
 			{
 				if (string.IsNullOrEmpty(this.GUID))
 				{
-					Guid guid = Guid.NewGuid();
-					this.GUID = guid.ToString("N");
+					this.GUID = Guid.NewGuid().ToString("N");
 				}
 				StreamWriter streamWriter = new StreamWriter(this.path, false, Encoding.UTF8);
-				string text = this.IsProxy ? "true" : "false";
-				streamWriter.WriteLine("<IsProxy>" + text);
+				streamWriter.WriteLine("<IsProxy>" + (this.IsProxy ? "true" : "false"));
 				streamWriter.WriteLine("<ProxyType>" + this.ProxyType);
 				streamWriter.WriteLine("<ProxyAddress>" + this.ProxyAddress);
 				streamWriter.WriteLine("<ProxyPort>" + this.ProxyPort);
@@ -119,12 +115,9 @@ namespace LicenseManager
 				// lines when reading back.
 				streamWriter.WriteLine(this.Line);
 				streamWriter.Close();
-				streamWriter?.Dispose();
-				streamWriter = null;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string message = ex.Message;
 			}
 		}
 
@@ -147,14 +140,14 @@ namespace LicenseManager
 				{
 					if (!string.IsNullOrEmpty(this.ProxyAddress))
 					{
-						string text = this.ProxyAddress;
+						string address = this.ProxyAddress;
 						if (!string.IsNullOrEmpty(this.ProxyPort))
 						{
 							// For example, an address of "proxy" and a port of "8080" give
 							// "proxy:8080".
-							text += ":" + this.ProxyPort;
+							address += ":" + this.ProxyPort;
 						}
-						result = new WebProxy(text);
+						result = new WebProxy(address);
 						if (!string.IsNullOrEmpty(this.ProxyUserName))
 						{
 							result.Credentials = new NetworkCredential(this.ProxyUserName, this.ProxyUserPswd);
@@ -185,26 +178,26 @@ namespace LicenseManager
 			{
 				return "";
 			}
-			byte[] bytes = UTF8Encoding.UTF8.GetBytes("PLACEHOLDER_SALT");
-			Rfc2898DeriveBytes rfc2898DeriveBytes = new Rfc2898DeriveBytes("PLACEHOLDER_PASSWORD", bytes);
-			rfc2898DeriveBytes.IterationCount = 1000;
-			RijndaelManaged rijndaelManaged = new RijndaelManaged();
-			rijndaelManaged.Key = rfc2898DeriveBytes.GetBytes(rijndaelManaged.KeySize / 8);
-			rijndaelManaged.IV = rfc2898DeriveBytes.GetBytes(rijndaelManaged.BlockSize / 8);
-			byte[] bytes2;
+			byte[] salt = Encoding.UTF8.GetBytes("PLACEHOLDER_SALT");
+			Rfc2898DeriveBytes deriveBytes = new Rfc2898DeriveBytes("PLACEHOLDER_PASSWORD", salt);
+			deriveBytes.IterationCount = 1000;
+			RijndaelManaged rijndael = new RijndaelManaged();
+			rijndael.Key = deriveBytes.GetBytes(rijndael.KeySize / 8);
+			rijndael.IV = deriveBytes.GetBytes(rijndael.BlockSize / 8);
+			byte[] input;
 			ICryptoTransform cryptoTransform;
 			if (enc)
 			{
-				bytes2 = UTF8Encoding.UTF8.GetBytes(str);
-				cryptoTransform = rijndaelManaged.CreateEncryptor();
+				input = Encoding.UTF8.GetBytes(str);
+				cryptoTransform = rijndael.CreateEncryptor();
 			}
 			else
 			{
-				bytes2 = Convert.FromBase64String(str);
-				cryptoTransform = rijndaelManaged.CreateDecryptor();
+				input = Convert.FromBase64String(str);
+				cryptoTransform = rijndael.CreateDecryptor();
 			}
-			byte[] array = cryptoTransform.TransformFinalBlock(bytes2, 0, bytes2.Length);
-			return enc ? Convert.ToBase64String(array) : UTF8Encoding.UTF8.GetString(array);
+			byte[] output = cryptoTransform.TransformFinalBlock(input, 0, input.Length);
+			return enc ? Convert.ToBase64String(output) : Encoding.UTF8.GetString(output);
 		}
 
 		private string path;
