@@ -45,14 +45,13 @@ namespace LicenseManager
             // The server expects C2V as Base64 of its UTF-8 bytes and returns V2C in the same
             // form. For example, "abc" is sent as "YWJj". A null V2C throws ArgumentNullException,
             // and malformed Base64 throws FormatException.
-            var result = new LicensingResult();
             Dictionary<string, string> @params = CreateCommonParameters();
             // The common keys never include UserMode or C2V. Adding a key that already exists
             // would throw ArgumentException.
             @params.Add("UserMode", userMode.ToString());
             @params.Add("C2V", EncodeBase64(c2v));
 
-            result = HttpPost<LicensingResult>(BaseURL + "v2/Manager/Licensing", @params);
+            var result = HttpPost<LicensingResult>(BaseURL + "v2/Manager/Licensing", @params);
             var v2c = Convert.FromBase64String(result.V2C);
 
             result.V2C = Encoding.UTF8.GetString(v2c);
@@ -333,10 +332,10 @@ namespace LicenseManager
         }
 
         /* Base64 Encoding */
-        private static string EncodeBase64(string bytes)
+        private static string EncodeBase64(string text)
         {
             // For example, "é" becomes the UTF-8 bytes C3 A9, which encode as "w6k=".
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(bytes));
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
         /* Base64 Decoding */

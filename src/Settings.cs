@@ -40,8 +40,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["AutoRun"] = result.ToString();
+        dictionary["AutoRun"] = value.ToString();
       }
     }
 
@@ -64,8 +63,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["Page"] = result.ToString();
+        dictionary["Page"] = value.ToString();
       }
     }
 
@@ -88,8 +86,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["NetOnly"] = result.ToString();
+        dictionary["NetOnly"] = value.ToString();
       }
     }
 
@@ -112,8 +109,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["CheckedRunFromRebro"] = result.ToString();
+        dictionary["CheckedRunFromRebro"] = value.ToString();
       }
     }
 
@@ -136,8 +132,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["RunFromRebro"] = result.ToString();
+        dictionary["RunFromRebro"] = value.ToString();
       }
     }
 
@@ -206,8 +201,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["SavePassword"] = result.ToString();
+        dictionary["SavePassword"] = value.ToString();
       }
     }
 
@@ -230,8 +224,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["Electric"] = result.ToString();
+        dictionary["Electric"] = value.ToString();
       }
     }
 
@@ -254,8 +247,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["NetElectric"] = result.ToString();
+        dictionary["NetElectric"] = value.ToString();
       }
     }
 
@@ -278,8 +270,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["Academic"] = result.ToString();
+        dictionary["Academic"] = value.ToString();
       }
     }
 
@@ -302,8 +293,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["LoginOption"] = result.ToString();
+        dictionary["LoginOption"] = value.ToString();
       }
     }
 
@@ -395,8 +385,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["LoginSavePassword"] = result.ToString();
+        dictionary["LoginSavePassword"] = value.ToString();
       }
     }
 
@@ -442,8 +431,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["LoginPort"] = result.ToString();
+        dictionary["LoginPort"] = value.ToString();
       }
     }
 
@@ -466,8 +454,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["LoginUseSsl"] = result.ToString();
+        dictionary["LoginUseSsl"] = value.ToString();
       }
     }
 
@@ -513,8 +500,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["SubLoginPort"] = result.ToString();
+        dictionary["SubLoginPort"] = value.ToString();
       }
     }
 
@@ -537,8 +523,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["SubLoginUseSsl"] = result.ToString();
+        dictionary["SubLoginUseSsl"] = value.ToString();
       }
     }
 
@@ -561,8 +546,7 @@ namespace LicenseManager
       }
       set
       {
-        var result = value;
-        dictionary["UsingSubServer"] = result.ToString();
+        dictionary["UsingSubServer"] = value.ToString();
       }
     }
 
