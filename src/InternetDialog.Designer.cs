@@ -21,7 +21,7 @@ namespace LicenseManager
         System.Windows.Forms.RadioButton radioButtonType0;
 
         /// <summary>
-        /// å¿ï¿½ï¿½ÅƒÔiï¿½\ï¿½[ï¿½Xã“¦ï¿½ï¿½v
+        /// The container of the dialog's components.
         /// </summary>
         System.ComponentModel.Container components;
 

@@ -4,12 +4,12 @@ namespace LicenseManager
     using System.Windows.Forms;
 
     /// <summary>
-    /// ï¿½vï¿½ï¿½ï¿½Lï¿½Vï¿½İ’ï¿½t@ï¿½Cï¿½ï¿½Ì“ï¿½ï¿½ï¿½ï¿½Í‚ï¿½ï¿½ï¿½ï¿½oï¿½Ìï¿½ï¿½{ï¿½[ï¿½ï¿½\ï¿½ï¿½ï¿½pï¿½ï¿½ï¿½Aï¿½Nï¿½ï¿½ï¿½X
+    /// The dialog in which the proxy settings are entered and saved to InternetInfos.
     /// </summary>
     public partial class InternetDialog : Form
     {
         /// <summary>
-        /// æÇJÖx
+        /// The settings that the dialog shows and saves.
         /// </summary>
         public InternetInfos InternetInfos;
 
@@ -17,7 +17,7 @@ namespace LicenseManager
         private static System.Drawing.SizeF autoScaleDimensions = new System.Drawing.SizeF();
 
         /// <summary>
-        /// ì^èåŒè‡v
+        /// Creates the dialog.
         /// </summary>
         public InternetDialog()
         {
@@ -31,12 +31,10 @@ namespace LicenseManager
 
                 LanguageText.SetupDefaultFont(this);
 
-                // æ±è
                 disposeFlg = true;
             }
             finally
 			{
-                // ñÿŠãè‡v
                 if (!disposeFlg)
 				{
                     Dispose();
@@ -46,9 +44,9 @@ namespace LicenseManager
 
         #region Dispose
         /// <summary>
-        /// iÝè ïÇuê
+        /// Releases the resources that the dialog uses.
         /// </summary>
-        /// <param name="disposing">éé]éÖ ÅÖ±“ôPDispose ê vé«è</param>
+        /// <param name="disposing">true to release managed resources as well; false to release only unmanaged ones.</param>
         protected override void Dispose(bool disposing)
         {
             // base.Dispose sits in finally so the form's own resources are still released if
@@ -78,10 +76,10 @@ namespace LicenseManager
         #region Button & Form Events
         
         /// <summary>
-        /// [OK]ï¿½{ï¿½^ï¿½ï¿½ï¿½Nï¿½ï¿½ï¿½bï¿½Nï¿½ï¿½ï¿½A
+        /// Copies the entered settings to InternetInfos and saves them when [OK] is clicked.
         /// </summary>
-        /// <param name="sender">ÇJÖx¹x</param>
-        /// <param name="e">ÇJÖx¹x</param>
+        /// <param name="sender">The control that raised the event.</param>
+        /// <param name="e">The event data.</param>
         void buttonOK_Click(object sender, EventArgs e)
         {
             this.InternetInfos.IsProxy = this.checkBoxProxy.Checked;
@@ -110,10 +108,10 @@ namespace LicenseManager
         }
 
         /// <summary>
-        /// ï¿½tï¿½Hï¿½[ï¿½ï¿½ï¿½Ú“ï¿½ï¿½ï¿½ï¿½Cï¿½xï¿½ï¿½ï¿½gï¿½nï¿½ï¿½ï¿½hï¿½ï¿½ACï¿½ESf^ï¿½ï¿½vï¿½vï¿½v
+        /// Shows the saved settings when the form is loaded.
         /// </summary>
-        /// <param name="sender">ÇJÖx¹x</param>
-        /// <param name="e">ÇJÖx¹x</param>
+        /// <param name="sender">The control that raised the event.</param>
+        /// <param name="e">The event data.</param>
         void InternetDialog_Load(object sender, EventArgs e)
         {
             this.InternetInfos.Load();
@@ -122,7 +120,7 @@ namespace LicenseManager
             // Type0 is checked first as the default. A stored "1" or "2" then checks its own
             // button, which clears Type0 because the three share a container. Any other stored
             // value leaves Type0 checked.
-            this.radioButtonType0.Checked = true;  // ï¿½fï¿½tï¿½Hï¿½ï¿½ï¿½gï¿½l
+            this.radioButtonType0.Checked = true;
             this.radioButtonType1.Checked = this.InternetInfos.ProxyType == "1";
             this.radioButtonType2.Checked = this.InternetInfos.ProxyType == "2";
             this.textBoxAddress.Text = this.InternetInfos.ProxyAddress;
@@ -138,10 +136,10 @@ namespace LicenseManager
         }
 
         /// <summary>
-        /// ï¿½vï¿½ï¿½ï¿½Lï¿½Vï¿½ï¿½Ïï¿½Æ‚è‰¹t_tï¿½wï¿½è‰£Tï¿½
+        /// Enables the fields that the chosen proxy type uses.
         /// </summary>
-        /// <param name="sender">ÇJÖx¹x</param>
-        /// <param name="e">ÇJÖx¹x</param>
+        /// <param name="sender">The control that raised the event.</param>
+        /// <param name="e">The event data.</param>
         void radioButtonType_CheckedChanged(object sender, EventArgs e)
         {
             // This runs for the button being cleared and for the button being set, so the type is
@@ -177,10 +175,10 @@ namespace LicenseManager
         }
 
         /// <summary>
-        /// ï¿½vï¿½ï¿½ï¿½Lï¿½Vï¿½wï¿½ï¿½`ï¿½Fï¿½bï¿½Nï¿½{ï¿½bï¿½Nï¿½Xï¿½ÏXï¿½C
+        /// Enables or disables the proxy fields with the proxy check box.
         /// </summary>
-        /// <param name="sender">ÇJÖx¹x</param>
-        /// <param name="e">ÇJÖx¹x</param>
+        /// <param name="sender">The control that raised the event.</param>
+        /// <param name="e">The event data.</param>
         void checkBoxProxy_CheckedChanged(object sender, EventArgs e)
         {
             bool check = this.checkBoxProxy.Checked;

@@ -5,13 +5,13 @@ namespace LicenseManager
     internal class LDKServiceException : Exception
     {
         /// <summary>
-        /// iÝè ï¿½ï¿½Ö}ï¿½Îiï¿½ï¿½Ö}l
+        /// The error code that the server returned.
         /// </summary>
         private ErrorCode errorCode;
         private int errorSubCode;
 
         /// <summary>
-        /// iÝè ï¿½ï¿½â•šÎiï¿½ï¿½ï¿½ß‚é”’l
+        /// Creates the exception from the error that the server returned.
         /// </summary>
         public LDKServiceException(ErrorResult error)
             : base(error.Message)
@@ -47,7 +47,7 @@ namespace LicenseManager
             get { return this.errorCode; }
         }
         /// <summary>
-        /// iÝè ï¿½æšÎiï¿½à‰‚vï¿½v
+        /// Gets the sub code that tells the error apart within its code.
         /// </summary>
         public int ErrorSubCode
         {
