@@ -31,7 +31,7 @@ namespace LicenseManager
             if (defaultFont == null)
             {
                 autoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-                defaultFont = new System.Drawing.Font("Microsoft San Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+                defaultFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             }
 
             System.Windows.Forms.AutoScaleMode orgMode = containerControl.AutoScaleMode;
